@@ -298,18 +298,17 @@ public partial class MainWindowViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Only a newly created instance gets the baud rate and handlers; an existing serial keeps its
-    /// own settings.
+    /// Gives serial, created here if it is missing, the model's baud rate and both handlers.
     /// </summary>
     public virtual void InitSerialDownloadStream()
     {
         if (serial == null)
         {
             serial = new SerialPortUtil();
-            serial.BaudRate = SpecModel?.BaudRate ?? 115200;
-            serial.ConnectFunc = HandleConnectEvent;
-            serial.ReciverFeedbackFunc = HandleReciverReadyDownloadEvent;
         }
+        serial.BaudRate = SpecModel?.BaudRate ?? 115200;
+        serial.ConnectFunc = HandleConnectEvent;
+        serial.ReciverFeedbackFunc = HandleReciverReadyDownloadEvent;
     }
 
     public virtual async Task HandleConnectEvent(byte[] buffer)
