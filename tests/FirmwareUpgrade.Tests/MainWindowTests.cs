@@ -45,4 +45,16 @@ public class MainWindowTests
                           && ShowsNotification(window, "No firmware to upgrade has been selected", NotificationType.Error));
         Assert.True(viewModel.CanUpgrade);
     }
+
+    [AvaloniaFact]
+    public async Task Selected_reads_the_chosen_files_text()
+    {
+        var (_, viewModel) = OpenWindow();
+        viewModel.FilePath = Path.GetTempFileName();
+        await File.WriteAllTextAsync(viewModel.FilePath, "firmware notes");
+
+        viewModel.SelectedCommand.Execute(null);
+
+        await Until(() => viewModel.fileContent == "firmware notes");
+    }
 }
