@@ -76,5 +76,6 @@ public sealed class SerialLine : IDisposable
     {
         socat.Kill();
         socat.WaitForExit();
+        Directory.Delete(Folder, true);
     }
 }
