@@ -69,7 +69,7 @@ namespace FirmwareUpgrade.Util
             WaitFor(startByte);
             for (int offset = 0, number = 1; offset < data.Length; offset += dataSize, number++)
             {
-                if (!SendBlock((byte)number, data.AsSpan(offset, Math.Min(dataSize, data.Length - offset)).ToArray()))
+                if (!SendBlock((byte)number, data.AsSpan(offset, Math.Min(dataSize, data.Length - offset))))
                     return false;
                 var percent = (int)(100L * Math.Min(offset + dataSize, data.Length) / data.Length);
                 Dispatcher.UIThread.Post(() => DownloadProgress?.Invoke(percent));
@@ -79,19 +79,19 @@ namespace FirmwareUpgrade.Util
             if (!Send(new[] { EOT }))
                 return false;
             WaitFor(startByte);
-            return SendBlock(0, Array.Empty<byte>());
+            return SendBlock(0, ReadOnlySpan<byte>.Empty);
         }
 
         /// <summary>
         /// Block 0 is zero-filled, the last data block filled up with 0x1A; the CRC goes high byte
         /// first.
         /// </summary>
-        private bool SendBlock(byte number, byte[] data)
+        private bool SendBlock(byte number, ReadOnlySpan<byte> data)
         {
             var payload = new byte[dataSize];
             if (number != 0)
                 Array.Fill(payload, (byte)0x1A);
-            data.CopyTo(payload, 0);
+            data.CopyTo(payload);
             var checksum = crc.ComputeChecksum(payload);
             var block = new byte[dataSize + 5];
             block[0] = stx;

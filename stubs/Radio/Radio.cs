@@ -43,7 +43,7 @@ public class Radio : IDisposable
                 try
                 {
                     var b = ReadByteOrNone();
-                    if (b == STX)
+                    if (b == CommandStart[0])
                         Command(ReadCommandName(hasStart: false));
                     else if (b >= 0)
                         text = (text + (char)b)[Math.Max(0, text.Length - 3)..];
@@ -153,7 +153,8 @@ public class Radio : IDisposable
             {
                 // NAK the first EOT, ACK the second and ask for the closing empty block 0.
                 Write(eotSeen ? new[] { ACK, startByte } : new[] { NAK });
-                expected = eotSeen ? 0 : expected;
+                if (eotSeen)
+                    expected = 0;
                 eotSeen = true;
                 continue;
             }
