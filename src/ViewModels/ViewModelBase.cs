@@ -9,9 +9,13 @@ namespace FirmwareUpgrade.ViewModels;
 public class ViewModelBase : ObservableObject
 {
     /// <summary>
-    /// Hides the ObservableObject event; OnPropertyChanged below raises only this one.
+    /// Hides the ObservableObject event but hands each handler on to it, so bindings hear OnPropertyChanged below.
     /// </summary>
-    public event PropertyChangedEventHandler? PropertyChanged;
+    public event PropertyChangedEventHandler? PropertyChanged
+    {
+        add => base.PropertyChanged += value;
+        remove => base.PropertyChanged -= value;
+    }
 
     protected ViewModelBase()
     {
@@ -23,7 +27,7 @@ public class ViewModelBase : ObservableObject
     
     protected virtual void OnPropertyChanged([CallerMemberName] string? propertyName = null)
     {
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        base.OnPropertyChanged(propertyName);
     }
 
     protected virtual void Dispose(bool disposing)

@@ -3,8 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Controls.Notifications;
+using Avalonia.Data;
 using Avalonia.Headless.XUnit;
 using FirmwareUpgrade.Models;
+using FirmwareUpgrade.ViewModels;
 using Ursa.Controls;
 using Xunit;
 using static FirmwareUpgrade.Tests.Harness;
@@ -56,5 +58,22 @@ public class MainWindowTests
         viewModel.SelectedCommand.Execute(null);
 
         await Until(() => viewModel.fileContent == "firmware notes");
+    }
+
+    private class RenamedViewModel : ViewModelBase
+    {
+        public string Name { get; private set; } = "old";
+        public void Rename() { Name = "new"; OnPropertyChanged(nameof(Name)); }
+    }
+
+    [AvaloniaFact]
+    public void A_view_models_own_OnPropertyChanged_reaches_its_bindings()
+    {
+        var viewModel = new RenamedViewModel();
+        var text = new TextBlock { DataContext = viewModel, [!TextBlock.TextProperty] = new Binding(nameof(RenamedViewModel.Name)) };
+
+        viewModel.Rename();
+
+        Assert.Equal("new", text.Text);
     }
 }
