@@ -321,8 +321,7 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         try
         {
-            var bytes1 = e.ToArray();
-            var rec = DataConvertUtil.BytesToStr(bytes1, 0, bytes1.Length);
+            var rec = DataConvertUtil.BytesToStr(e, 0, e.Length);
             // When this marker line arrives, forwarding to DeviceFeedback is held for 500 ms.
             if (rec.Contains("4========================================================"))
             {
