@@ -206,7 +206,7 @@ public partial class MainWindowViewModel : ViewModelBase
 
             SendFinish();
         }
-        catch (Exception e)
+        catch (Exception)
         {
             await ShowNotificationMsg("Download firmware fail", NotificationType.Error);
         }
